@@ -1,6 +1,7 @@
 /*
  * Declares the two interface languages and the release repository identifier as a compile-time
  * constant in owner/name form.
+ * Beside it stands the public half of the key that signs release manifests.
  */
 using global::System;
 using global::System.Collections.Concurrent;
@@ -37,5 +38,7 @@ namespace MMORPGTycoon2LiveTrainer
         /// does not change what the test expects.
         /// </summary>
         internal const String Repository = "Jalvirex-Network/trainer";
+
+        internal const String PublicKey = "<RSAKeyValue><Modulus>yFnLXaErYxeJYalnWKrMPZucktCNXyvHcTsEvcZ+eUuId1MAABhXgNq6JRmiwDTjgTk5qV34AhnJQPJ57ez9GwULm/2D83vl5KMVdJeqyADjfNSxBrjtEiXeIw58w2noZnEgZz90LUG+XEcGRet0Qc/mcTaikWHi785eS7XjQzFW8KU1/+6+BwhcduNJIGuCYRHb1CRst9NK5TWnmoWB5nceN1e3vHCBGLClL/m8m7zPHUTmIWUmwH1Tksuk7BwQG5tg0ywq22TeovatyoJdXx71Xid5XiQU4OrK2LV1P8Oirh97Ou211COnWg2joynR/GaCn6Ws0e4cAZ6Tk0kwSQ==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
     }
 }
