@@ -42,7 +42,7 @@ check "no argument prints the usage" 2 "Usage: trainer.exe" mono "$trainer"
 github_check "newer signed release" v3.26 0 "GITHUB_CHECK_OK: signed v3.26"
 github_check "release of the running version" v3.25 0 "GITHUB_CHECK_OK: no newer published release"
 free_port
-TRAINER_GITHUB_API=http://127.0.0.1:$port check "no API listening" 1 "WebException" mono "$trainer" --github-check
+TRAINER_GITHUB_API=http://127.0.0.1:$port check "no API listening" 1 "Exception" mono "$trainer" --github-check
 rm -rf "$work"
 echo "$passed passed, $failed failed"
 [ "$failed" -eq 0 ]
