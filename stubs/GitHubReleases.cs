@@ -22,6 +22,8 @@ namespace GitHubReleasesStandIn
         {
             String port = args[0], tag = args[1], fileName = Path.GetFileName(args[2]);
             byte[] payload = File.ReadAllBytes(args[2]);
+            String sha256;
+            using (SHA256 hash = SHA256.Create()) sha256 = BitConverter.ToString(hash.ComputeHash(payload)).Replace("-", "").ToLowerInvariant();
             String key = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "release-key.xml"));
             JavaScriptSerializer json = new JavaScriptSerializer();
             HttpListener listener = new HttpListener();
@@ -49,8 +51,6 @@ namespace GitHubReleasesStandIn
                     }
                     else
                     {
-                        String sha256;
-                        using (SHA256 hash = SHA256.Create()) sha256 = BitConverter.ToString(hash.ComputeHash(payload)).Replace("-", "").ToLowerInvariant();
                         byte[] manifest = Encoding.UTF8.GetBytes(json.Serialize(new { schema = 1, repository, version = tag.TrimStart('v'), tag, fileName, size = payload.LongLength, sha256 }));
                         byte[] signature;
                         using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
