@@ -140,10 +140,12 @@ namespace MMORPGTycoon2LiveTrainer
             String api = Environment.GetEnvironmentVariable("TRAINER_GITHUB_API") ?? "https://api.github.com";
             Release release = Json.Deserialize<Release>(Encoding.UTF8.GetString(Download(api + "/repos/" + UpdaterConfig.Repository + "/releases/latest", "application/vnd.github+json", cancellationToken)));
             if (NormalizeVersion(release.tag_name) <= Assembly.GetExecutingAssembly().GetName().Version) return null;
-            byte[] manifestBytes = Download(release.assets.First(asset => asset.name == "manifest.json").url, "application/octet-stream", cancellationToken);
-            byte[] signature = Download(release.assets.First(asset => asset.name == "manifest.json.sig").url, "application/octet-stream", cancellationToken);
+            // First throws when the release has no asset of that name.
+            Func<String, ReleaseAsset> asset = name => release.assets.First(item => item.name == name);
+            byte[] manifestBytes = Download(asset("manifest.json").url, "application/octet-stream", cancellationToken);
+            byte[] signature = Download(asset("manifest.json.sig").url, "application/octet-stream", cancellationToken);
             UpdateManifest manifest = VerifyManifest(manifestBytes, signature, UpdaterConfig.PublicKey, UpdaterConfig.Repository, release.tag_name);
-            ValidateAssetUrl(release.assets.First(asset => asset.name == manifest.fileName).browser_download_url, UpdaterConfig.Repository, release.tag_name, manifest.fileName);
+            ValidateAssetUrl(asset(manifest.fileName).browser_download_url, UpdaterConfig.Repository, release.tag_name, manifest.fileName);
             return new AvailableUpdate { Manifest = manifest };
         }
 
