@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Builds the program and the GitHub stand-in, runs each job as a user would, and counts the checks.
+# Builds the program and the GitHub stand-in, runs each command as a user would, and counts the checks.
 cd "$(dirname "$0")/.." || exit 1
 dotnet build src/trainer.csproj -nologo -v q || exit 1
 dotnet build stubs/GitHubReleases.csproj -nologo -v q || exit 1
